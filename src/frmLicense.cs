@@ -221,7 +221,6 @@ namespace DomainRegister
             this.txtLicenseKey.Font = new Font("Consolas", 10.5F, FontStyle.Regular, GraphicsUnit.Point, 0);
             this.txtLicenseKey.Location = new Point(24, 193);
             this.txtLicenseKey.Name = "txtLicenseKey";
-            this.txtLicenseKey.PlaceholderText = "XXXX-XXXX-XXXX-XXXX";
             this.txtLicenseKey.Size = new Size(496, 28);
             this.txtLicenseKey.TabIndex = 5;
             // 
