@@ -8,7 +8,7 @@ namespace DomainRegister.Tests
         public void Sanitize_DropsSeparatorsAndUppercases()
         {
             Assert.Equal("AB12CD", HardwareFingerprint.Sanitize(" ab-12 cd "));
-            Assert.Equal(string.Empty, HardwareFingerprint.Sanitize("   "));
+            Assert.Equal(string.Empty, HardwareFingerprint.Sanitize(null));
         }
 
         [Fact]

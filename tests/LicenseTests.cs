@@ -104,14 +104,8 @@ namespace DomainRegister.Tests
             int raised = 0;
             Action handler = () => raised++;
             LicenseManager.Instance.LicenseStateChanged += handler;
-            try
-            {
-                LicenseManager.Instance.Deactivate();
-            }
-            finally
-            {
-                LicenseManager.Instance.LicenseStateChanged -= handler;
-            }
+            LicenseManager.Instance.Deactivate();
+            LicenseManager.Instance.LicenseStateChanged -= handler;
             Assert.Equal(1, raised);
             Assert.False(File.Exists(LicenseFile));
             Assert.False(LicenseManager.Instance.IsLicensed);
